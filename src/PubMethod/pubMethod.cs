@@ -688,10 +688,9 @@ namespace PubMethod
             {
                 if (i != 0)
                 {
-                    // A page break starts a new section only if Aspose inserts one; each block is
-                    // written to Sections[i], which assumes one section per string. A PageBreak
-                    // normally stays in one section, so Sections[i] for i > 0 can fail.
-                    builder.InsertBreak(Aspose.Words.BreakType.PageBreak);
+                    // Each block is written to Sections[i], so every block after the first starts a
+                    // new section on a new page.
+                    builder.InsertBreak(Aspose.Words.BreakType.SectionBreakNewPage);
                 }
                 if (null != title && title.Length >= i + 1 && !string.IsNullOrEmpty(title[i]))
 
@@ -722,7 +721,7 @@ namespace PubMethod
                     if (((Aspose.Words.Paragraph)paraSec).ChildNodes.Count == 0)
                     {
 
-                        retDoc.FirstSection.Body.RemoveChild(retDoc.Sections[i].Body.FirstChild);
+                        retDoc.Sections[i].Body.RemoveChild(retDoc.Sections[i].Body.FirstChild);
                     }
                 }
 
