@@ -45,6 +45,8 @@ namespace Aspose.Pdf
         {
             foreach (Page page in Pages)
                 page.LayOut();
+            // PDFsharp writes new metadata on every save; the old stream would be left behind unused.
+            Doc.Internals.Catalog.Elements.Remove("/Metadata");
             var stream = new MemoryStream();
             Doc.Save(stream, false);
             byte[] bytes = stream.ToArray();
