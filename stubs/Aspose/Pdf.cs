@@ -72,8 +72,9 @@ namespace Aspose.Pdf
                     double scale = imageOptions.ResizeImages ? imageOptions.MaxResolution / 72.0 : 0;
                     foreach (XImage image in AllImages(page.Resources).Where(i => done.Add(i.Dict)))
                     {
+                        // An image of a kind that is not decoded stays as it is.
                         try { image.Recompress(imageOptions.ImageQuality, page.Rect.Width * scale, page.Rect.Height * scale); }
-                        catch (NotSupportedException) { }
+                        catch (Exception) { }
                     }
                 }
             }
