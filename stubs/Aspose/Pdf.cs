@@ -66,10 +66,10 @@ namespace Aspose.Pdf
             if (imageOptions.CompressImages)
             {
                 var done = new HashSet<PdfDictionary>();
+                // An image is taken to be shown at most at the size of its page.
+                double scale = imageOptions.ResizeImages ? imageOptions.MaxResolution / 72.0 : 0;
                 foreach (Page page in Pages)
                 {
-                    // An image is taken to be shown at most at the size of its page.
-                    double scale = imageOptions.ResizeImages ? imageOptions.MaxResolution / 72.0 : 0;
                     foreach (XImage image in AllImages(page.Resources).Where(i => done.Add(i.Dict)))
                     {
                         // An image of a kind that is not decoded stays as it is.
