@@ -202,6 +202,7 @@ namespace PubMethod
                         );
 
                     //加载
+                    imageStream.Position = 0;
                     System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(imageStream);
                     //进行压缩
                     imageStream = CompressImg(bitmap, nQuality);
