@@ -42,6 +42,9 @@ namespace PubMethod
             }
 
             TextToBitmap(strText, out OutBmp, vFont, rectOut, System.Drawing.Color.Black, System.Drawing.Color.Transparent, nImgTransparent, vBigFont);
+            vFont.Dispose();
+            if (vBigFont != null)
+                vBigFont.Dispose();
             if (OutBmp == null)
             {
                 return nDealReslut;
@@ -105,6 +108,9 @@ namespace PubMethod
 
             System.Drawing.Color fontColor = colorHexToRgb();   
             TextToBitmap(strText, out OutBmp, vFont, rectOut, fontColor, System.Drawing.Color.Transparent, nImgTransparent, vBigFont);
+            vFont.Dispose();
+            if (vBigFont != null)
+                vBigFont.Dispose();
             if (OutBmp == null)
             {
                 return nDealReslut;
@@ -157,10 +163,11 @@ namespace PubMethod
                     {
                         gFont.TextRenderingHint = TextRenderingHint.AntiAlias;
 
-                        Brush fontBrush = new SolidBrush(fontcolor);
-
-                        gFont.FillRectangle(new SolidBrush(backColor), rFont);
-                        gFont.DrawString(strText, font, fontBrush, rFont, stringFormat);
+                        using (Brush fontBrush = new SolidBrush(fontcolor), backBrush = new SolidBrush(backColor))
+                        {
+                            gFont.FillRectangle(backBrush, rFont);
+                            gFont.DrawString(strText, font, fontBrush, rFont, stringFormat);
+                        }
                     }
 
                     //根据输出文字大小压缩图片
@@ -189,10 +196,11 @@ namespace PubMethod
                     {
                         gFont.TextRenderingHint = TextRenderingHint.AntiAlias;
 
-                        Brush fontBrush = new SolidBrush(fontcolor);
-
-                        gFont.FillRectangle(new SolidBrush(backColor), new Rectangle(0, 0, bigWidth, bigHeight));
-                        gFont.DrawString(strText, bigFont, fontBrush, 0, 0, stringFormat);
+                        using (Brush fontBrush = new SolidBrush(fontcolor), backBrush = new SolidBrush(backColor))
+                        {
+                            gFont.FillRectangle(backBrush, new Rectangle(0, 0, bigWidth, bigHeight));
+                            gFont.DrawString(strText, bigFont, fontBrush, 0, 0, stringFormat);
+                        }
                     }
                     using (Graphics g = Graphics.FromImage(OutBmp))
                     {
@@ -220,6 +228,7 @@ namespace PubMethod
                             GraphicsUnit.Pixel,     // 坐标单位
                             Attributes);            // ImageAttributes
                     }
+                    bigBitmap.Dispose();
                 }
 
 
