@@ -182,6 +182,7 @@ namespace PubMethod
                 }
 
             }
+            document.Dispose();
             return retLen;
         }
         public static int readWordText(String path)
@@ -212,6 +213,7 @@ namespace PubMethod
                     }
                 }
             }
+            presentation.Dispose();
 
             return retLen;
         }
@@ -238,6 +240,7 @@ namespace PubMethod
                     }
                 }
             }
+            extWorkBook.Dispose();
 
 
             return retLen;
@@ -330,18 +333,19 @@ namespace PubMethod
         {
 
             // The command goes through cmd.exe unquoted, so shell metacharacters in it are
-            // interpreted. This process is never disposed.
-            Process proc = Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command)
+            // interpreted.
+            using (Process proc = Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command)
             {
                 CreateNoWindow = true,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 WindowStyle = ProcessWindowStyle.Hidden
-            });
-
-            string output = proc.StandardOutput.ReadToEnd();
-            proc.WaitForExit();
-            return output;
+            }))
+            {
+                string output = proc.StandardOutput.ReadToEnd();
+                proc.WaitForExit();
+                return output;
+            }
         }
 
         public static void ExecuteCMDMath(string command, string folder = "")
@@ -350,7 +354,7 @@ namespace PubMethod
             // blocks until cmd exits. The folder parameter is not used.
             var t = new Thread(() =>
             {
-                Process.Start(
+                using (Process proc = Process.Start(
 
                     new ProcessStartInfo("cmd.exe", "/S /C " + command)
                     {
@@ -359,7 +363,10 @@ namespace PubMethod
                         CreateNoWindow = true,
                     }
 
-                    ).WaitForExit();
+                    ))
+                {
+                    proc.WaitForExit();
+                }
 
             });
             t.Start();
@@ -765,6 +772,7 @@ namespace PubMethod
             }
             // Any extension other than "ppt" is saved as pptx.
             presentation.Save(outPath, ext == "ppt" ? Aspose.Slides.Export.SaveFormat.Ppt : Aspose.Slides.Export.SaveFormat.Pptx);
+            presentation.Dispose();
         }
         public static void textToTxt(String[] strList, String outPath)
         {

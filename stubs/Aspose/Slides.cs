@@ -14,7 +14,7 @@ using P = DocumentFormat.OpenXml.Presentation;
 
 namespace Aspose.Slides
 {
-    public class Presentation
+    public class Presentation : System.IDisposable
     {
         const string Namespaces = "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\" xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\"";
         const string EmptyTree = "<p:nvGrpSpPr><p:cNvPr id=\"1\" name=\"\"/><p:cNvGrpSpPr/><p:nvPr/></p:nvGrpSpPr><p:grpSpPr/>";
@@ -55,6 +55,9 @@ namespace Aspose.Slides
         }
 
         public SlideCollection Slides { get; }
+
+        // The slides are kept in memory and no file stays open, so there is nothing to release.
+        public void Dispose() { }
 
         public void Save(string path, Export.SaveFormat format)
         {
