@@ -171,11 +171,11 @@ namespace PubMethod
             var document = new Aspose.Pdf.Document(path);
             Aspose.Pdf.Text.TextFragmentAbsorber textFragmentAbsorber = new Aspose.Pdf.Text.TextFragmentAbsorber();
             // Pages in Aspose.Pdf are indexed from 1.
-            for (int pageCount = 1; pageCount <= document.Pages.Count; pageCount++)
+            for (int pageNumber = 1; pageNumber <= document.Pages.Count; pageNumber++)
             {
                 // The same absorber is reused for every page; if its TextFragments build up across
                 // Visit calls, earlier pages get counted again.
-                textFragmentAbsorber.Visit(document.Pages[pageCount]);
+                textFragmentAbsorber.Visit(document.Pages[pageNumber]);
                 foreach (Aspose.Pdf.Text.TextFragment textFragment in textFragmentAbsorber.TextFragments)
                 {
                     retLen += textFragment.Text.Length;
