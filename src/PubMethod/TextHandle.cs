@@ -304,7 +304,6 @@ namespace PubMethod
             // A null or empty name falls back to Arial, and so does any font the constructor
             // rejects. The requested style is kept in both cases.
             strFontName = string.IsNullOrEmpty(strFontName) ? "Arial" : strFontName;
-            Font vFont;
             FontStyle nStyle = FontStyle.Regular;
             try
             {
@@ -317,15 +316,11 @@ namespace PubMethod
                 if (underline)
                     nStyle |= FontStyle.Underline;
 
-                vFont = new Font(strFontName, nFontSize, nStyle);
-
-                return vFont;
+                return new Font(strFontName, nFontSize, nStyle);
             }
             catch
             {
-                vFont = new Font("Arial", nFontSize, nStyle);
-
-                return vFont;
+                return new Font("Arial", nFontSize, nStyle);
             }
         }
     }
