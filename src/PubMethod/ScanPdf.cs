@@ -1,6 +1,7 @@
 using Aspose.Pdf;
 using Aspose.Pdf.Devices;
 using System.Collections.Generic;
+using Common.Define;
 
 namespace PubMethod
 {
@@ -22,7 +23,7 @@ namespace PubMethod
             Document pdfScanDoc = new Document();
             // Every page is rasterized at 150 DPI with JPEG quality 100; the resulting image
             // replaces all text and vector content on the page.
-            JpegDevice jpegDevice = new JpegDevice(new Resolution(150), 100);
+            JpegDevice jpegDevice = new JpegDevice(new Resolution((int)IMAGEDPI.IMAGE_DPI_150), 100);
 
             for (int i = 1; i <= docPageCount; i++)
             {
